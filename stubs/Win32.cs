@@ -111,11 +111,15 @@ internal unsafe partial class Module1
 	// DestroyWindow: the window and its children go
 	internal static int DestroyWindow(HWND__* hWnd)
 	{
+		if (!Windows.Remove((int)hWnd))
+		{
+			return 0;
+		}
 		foreach (int child in Windows.Where(p => p.Value.Parent == (int)hWnd).Select(p => p.Key).ToList())
 		{
 			DestroyWindow((HWND__*)child);
 		}
-		return Windows.Remove((int)hWnd) ? 1 : 0;
+		return 1;
 	}
 
 	// PostMessageW

@@ -69,7 +69,7 @@ public unsafe class DataTests
 			int* list = (int*)@new(24u);
 			int* node = (int*)@new(12u);
 			node[2] = 42;
-			list[1] = list[2] = (int)node;
+			list[1] = list[2] = list[4] = (int)node;
 			list[3] = 1;
 			list[5] = (int)@new(8u);
 			if (handles)
@@ -139,6 +139,7 @@ public unsafe class DataTests
 		Assert.True(DateIsEarlier(Date(1.0, 0), Date(2.0, 0)) && DateIsLater(Date(2.0, 0), Date(1.0, 0)));
 		Assert.False(DateIsEarlier(Date(1.0, 1), Date(2.0, 0)) || DateIsLater(Date(2.0, 0), Date(1.0, 1)));
 		Assert.True(DateIsEarlier(Date(-1.25, 0), Date(-1.5, 0)) && DateIsLater(Date(-1.5, 0), Date(-1.25, 0)));
+		Assert.False(DateIsEarlier(Date(-1.5, 0), Date(-1.25, 0)) || DateIsLater(Date(-1.25, 0), Date(-1.5, 0)));
 		double* span = stackalloc double[2];
 		DateTimeSpanSet((ATL.COleDateTimeSpan*)span, 1, 12, 0, 0);
 		Assert.True(span[0] == 1.5 && *(int*)(span + 1) == 0);
