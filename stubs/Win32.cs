@@ -187,12 +187,12 @@ internal unsafe partial class Module1
 	internal static uint NetServerEnum(char* servername, uint level, byte** bufptr, uint prefmaxlen, uint* entriesread, uint* totalentries, uint servertype, char* domain, uint* resume_handle)
 	{
 		string name = (servertype & 0x80000000u) != 0 ? Environment.UserDomainName
-			: new string(domain) == Environment.UserDomainName ? Environment.MachineName : null;
-		*entriesread = *totalentries = name == null ? 0u : 1u;
-		*bufptr = (byte*)@new(10u + (uint)(name ?? "").Length * 2);
+			: new string(domain) == Environment.UserDomainName ? Environment.MachineName : "";
+		*entriesread = *totalentries = name.Length == 0 ? 0u : 1u;
+		*bufptr = (byte*)@new(10u + (uint)name.Length * 2);
 		*(int*)*bufptr = 500;
 		*(char**)(*bufptr + 4) = (char*)(*bufptr + 8);
-		Marshal.Copy((name ?? "").ToCharArray(), 0, (IntPtr)(*bufptr + 8), (name ?? "").Length);
+		Marshal.Copy(name.ToCharArray(), 0, (IntPtr)(*bufptr + 8), name.Length);
 		return 0u;
 	}
 
