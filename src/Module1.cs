@@ -4,12 +4,12 @@ internal unsafe partial class Module1
 {
 	internal static CRuntimeClass* GetMessageBoxRuntimeClass()
 	{
-		return dvk();
+		return DialogThisClass();
 	}
 
 	internal static AFX_MSGMAP* GetMessageBoxMessageMap(CSysazoMessageBox* b)
 	{
-		return czo();
+		return MessageBoxMessageMap();
 	}
 
 	internal static void MessageBoxPreSubclassWindow(CSysazoMessageBox* b)
@@ -18,10 +18,10 @@ internal unsafe partial class Module1
 		// subclass handler runs.
 		int style = GetWindowLongW(*(HWND__**)((nint)b + 32), -16);
 		SetWindowLongW(*(HWND__**)((nint)b + 32), -16, style);
-		duj((CWnd*)b);
+		WindowPreSubclassWindow((CWnd*)b);
 	}
 
-	internal static CWnd** WindowArrayElementAt(ab* b, int nIndex)
+	internal static CWnd** WindowArrayElementAt(CWindowArray* b, int nIndex)
 	{
 		// The index must be within [0, count). Anything else throws rather than returning a
 		// pointer. Elements are 4-byte pointers.
@@ -117,7 +117,7 @@ internal unsafe partial class Module1
 			AfxThrowInvalidArgException();
 		}
 		// Bit 0 of the archive flags at +24 selects the direction. When it is clear, the elements
-		// are written with dvd. When it is set, they are read with dve.
+		// are written with ArchiveWrite. When it is set, they are read with ArchiveRead.
 		if ((*(int*)((nint)ar + 24) & 1) == 0)
 		{
 			uint remaining = (uint)nCount;
@@ -127,7 +127,7 @@ internal unsafe partial class Module1
 				// Chunks are capped at 536870911 elements so that chunk * 4 bytes (2147483644)
 				// stays within both uint and int. The pointer advance below casts it to int.
 				uint chunk = (remaining >= 536870911u) ? 536870911u : remaining;
-				dvd(ar, (void*)current, chunk * 4u);
+				ArchiveWrite(ar, (void*)current, chunk * 4u);
 				remaining -= chunk;
 				current = (CWnd**)((nint)current + (int)(chunk * 4u));
 			}
@@ -142,7 +142,7 @@ internal unsafe partial class Module1
 				uint bytes = chunk * 4u;
 				// A short read means the archive ended early. It is reported as archive exception
 				// code 3, end of file, before any further elements are touched.
-				if (dve(ar, (void*)current, bytes) != bytes)
+				if (ArchiveRead(ar, (void*)current, bytes) != bytes)
 				{
 					AfxThrowArchiveException(3, null);
 					break;
@@ -153,19 +153,19 @@ internal unsafe partial class Module1
 		}
 	}
 
-	internal static void SerializeWindowArray(ab* b, CArchive* ar)
+	internal static void SerializeWindowArray(CWindowArray* b, CArchive* ar)
 	{
 		// When storing, the element count is written first. When loading, the count is read and
-		// the array is resized to it (dbe) before the elements are filled in. The loading order
+		// the array is resized to it (WindowArraySetSize) before the elements are filled in. The loading order
 		// must mirror the storing order.
 		if ((*(int*)((nint)ar + 24) & 1) == 0)
 		{
-			dva(ar, (uint)(*(int*)((nint)b + 8)));
+			ArchiveWriteCount(ar, (uint)(*(int*)((nint)b + 8)));
 		}
 		else
 		{
-			uint count = dvb(ar);
-			dbe(b, (int)count, -1);
+			uint count = ArchiveReadCount(ar);
+			WindowArraySetSize(b, (int)count, -1);
 		}
 		// The count and the buffer are read again only after the resize, because loading may have
 		// reallocated them.
@@ -207,7 +207,7 @@ internal unsafe partial class Module1
 		CSysazoVisualManager* result;
 		try
 		{
-			result = (memory != null) ? dcc(memory) : null;
+			result = (memory != null) ? VisualManagerConstruct(memory) : null;
 			constructed = true;
 		}
 		finally
@@ -222,7 +222,7 @@ internal unsafe partial class Module1
 
 	internal static CRuntimeClass* GetVisualManagerRuntimeClass()
 	{
-		return dxx();
+		return VisualManagerThisClass();
 	}
 
 	internal static int VisualManagerGetToolTipParams(CSysazoVisualManager* b, CBCGPToolTipParams* @params, uint nType)
@@ -233,12 +233,12 @@ internal unsafe partial class Module1
 
 	internal static void VisualManagerDrawHeaderCtrlBorder(CSysazoVisualManager* b, CBCGPHeaderCtrl* pCtrl, CDC* pDC, CRect* rect, int bIsPressed, int bIsHighlighted)
 	{
-		dwd((CBCGPVisualManagerVS2012*)b, pCtrl, pDC, rect, bIsPressed, bIsHighlighted);
+		VisualManagerVS2012DrawHeaderCtrlBorder((CBCGPVisualManagerVS2012*)b, pCtrl, pDC, rect, bIsPressed, bIsHighlighted);
 	}
 
 	internal static int VisualManagerDrawGridHeaderItem(CSysazoVisualManager* b, CBCGPGridCtrl* pCtrl, CDC* pDC, CRect rect, int bPressed)
 	{
-		return dwc((CBCGPVisualManager2013*)b, pCtrl, pDC, rect, bPressed);
+		return VisualManager2013DrawGridHeaderItem((CBCGPVisualManager2013*)b, pCtrl, pDC, rect, bPressed);
 	}
 
 	internal static int VisualManagerIsOwnerDrawCaption(CSysazoVisualManager* b)
@@ -261,7 +261,7 @@ internal unsafe partial class Module1
 			while (remaining > 0u)
 			{
 				uint chunk = (remaining >= 536870911u) ? 536870911u : remaining;
-				dvd(ar, (void*)current, chunk * 4u);
+				ArchiveWrite(ar, (void*)current, chunk * 4u);
 				remaining -= chunk;
 				current = (CBCGPButton**)((nint)current + (int)(chunk * 4u));
 			}
@@ -274,7 +274,7 @@ internal unsafe partial class Module1
 			{
 				uint chunk = (remaining >= 536870911u) ? 536870911u : remaining;
 				uint bytes = chunk * 4u;
-				if (dve(ar, (void*)current, bytes) != bytes)
+				if (ArchiveRead(ar, (void*)current, bytes) != bytes)
 				{
 					AfxThrowArchiveException(3, null);
 					break;
@@ -285,12 +285,12 @@ internal unsafe partial class Module1
 		}
 	}
 
-	internal static void PointerListRemoveAll(bq* b)
+	internal static void PointerListRemoveAll(CPointerList* b)
 	{
-		bq.CNode* node = *(bq.CNode**)((nint)b + 4);
+		CPointerList.CNode* node = *(CPointerList.CNode**)((nint)b + 4);
 		while (node != null)
 		{
-			node = *(bq.CNode**)node;
+			node = *(CPointerList.CNode**)node;
 		}
 		*(int*)((nint)b + 12) = 0;
 		*(int*)((nint)b + 16) = 0;
@@ -298,18 +298,18 @@ internal unsafe partial class Module1
 		*(int*)((nint)b + 4) = 0;
 		// The node blocks are freed only after the head, tail, count and free-list fields are
 		// reset to zero.
-		dxs(*(CPlex**)((nint)b + 20));
+		PlexFreeDataChain(*(CPlex**)((nint)b + 20));
 		*(int*)((nint)b + 20) = 0;
 	}
 
 	internal static AFX_MSGMAP* GetAppMessageMap(CArchiveImportManagerApp* b)
 	{
-		return ddr();
+		return AppMessageMap();
 	}
 
 	internal static void AppFillSheetBackground(CArchiveImportManagerApp* b, CDC* pDCSheet, CRect rectSheetClient, uint refColor)
 	{
-		dcf(pDCSheet, rectSheetClient, refColor);
+		FillSolidRect(pDCSheet, rectSheetClient, refColor);
 	}
 
 	internal static int SetVisualTheme(uint uiThemeId)
@@ -319,56 +319,56 @@ internal unsafe partial class Module1
 		switch (uiThemeId)
 		{
 			case 210u:
-				dys(dyj());
+				VisualManagerSetDefaultManager(ManagerClassOfTheme210());
 				break;
 			case 211u:
-				dys(dyi());
+				VisualManagerSetDefaultManager(ManagerClassOfTheme211());
 				break;
 			case 212u:
-				dys(dyh());
+				VisualManagerSetDefaultManager(ManagerClassOfTheme212());
 				break;
 			case 213u:
-				dys(dyg());
+				VisualManagerSetDefaultManager(ManagerClassOfTheme213());
 				break;
 			case 214u:
-				dys(dyf());
+				VisualManagerSetDefaultManager(ManagerClassOfTheme214());
 				break;
 			default:
 				// The 2007 and 2013 style ids first choose a style. Then every id in the default
-				// path, including unknown ones, installs the dbw manager with smart docking.
+				// path, including unknown ones, installs the program's own manager with smart docking.
 				switch (uiThemeId)
 				{
 					case 215u:
-						dyd(CBCGPVisualManager2007.Style.VS2007_LunaBlue, 0);
+						VisualManager2007SetStyle(CBCGPVisualManager2007.Style.VS2007_LunaBlue, 0);
 						break;
 					case 216u:
-						dyd(CBCGPVisualManager2007.Style.VS2007_ObsidianBlack, 0);
+						VisualManager2007SetStyle(CBCGPVisualManager2007.Style.VS2007_ObsidianBlack, 0);
 						break;
 					case 217u:
-						dyd(CBCGPVisualManager2007.Style.VS2007_Silver, 0);
+						VisualManager2007SetStyle(CBCGPVisualManager2007.Style.VS2007_Silver, 0);
 						break;
 					case 218u:
-						dyd(CBCGPVisualManager2007.Style.VS2007_Aqua, 0);
+						VisualManager2007SetStyle(CBCGPVisualManager2007.Style.VS2007_Aqua, 0);
 						break;
 					case 219u:
-						dyt(CBCGPVisualManager2013.Style.Office2013_White);
+						VisualManager2013SetStyle(CBCGPVisualManager2013.Style.Office2013_White);
 						break;
 					case 220u:
-						dyt(CBCGPVisualManager2013.Style.Office2013_Gray);
+						VisualManager2013SetStyle(CBCGPVisualManager2013.Style.Office2013_Gray);
 						break;
 					case 221u:
-						dyt(CBCGPVisualManager2013.Style.Office2013_DarkGray);
+						VisualManager2013SetStyle(CBCGPVisualManager2013.Style.Office2013_DarkGray);
 						break;
 				}
-				dys(dbw());
-				dye(BCGP_DOCK_TYPE.BCGP_DT_SMART, BCGP_SMARTDOCK_THEME.BCGP_SDT_DEFAULT);
+				VisualManagerSetDefaultManager(VisualManagerThisClass());
+				DockManagerSetDockMode(BCGP_DOCK_TYPE.BCGP_DT_SMART, BCGP_SMARTDOCK_THEME.BCGP_SDT_DEFAULT);
 				break;
 		}
 		// Always reports success, even for unrecognised ids.
 		return 1;
 	}
 
-	internal static HWND__** HandleListGetTail(cj* b)
+	internal static HWND__** HandleListGetTail(CHandleList* b)
 	{
 		byte* tail = *(byte**)((nint)b + 8);
 		// An empty list has no tail. This throws instead of returning null.
@@ -463,7 +463,7 @@ internal unsafe partial class Module1
 			{
 				*(int*)((nint)data + 4) = 0;
 				*(int*)((nint)data + 8) = 1;
-				*(void**)data = dyc(s);
+				*(void**)data = ConvertStringToBSTR(s);
 				result = data;
 			}
 			else
@@ -541,7 +541,7 @@ internal unsafe partial class Module1
 		{
 			// The combined data is built before the old data is released. This keeps the operation
 			// correct when s refers to the same string as b.
-			combined = (memory != null) ? dfd(memory, b, s) : null;
+			combined = (memory != null) ? BstrDataConstruct(memory, b, s) : null;
 			completed = true;
 		}
 		finally
@@ -577,7 +577,7 @@ internal unsafe partial class Module1
 		sbyte* narrow = *(sbyte**)((nint)b + 4);
 		if (narrow != null)
 		{
-			dvf(narrow);
+			free(narrow);
 			*(sbyte**)((nint)b + 4) = null;
 		}
 	}
@@ -620,7 +620,7 @@ internal unsafe partial class Module1
 			while (remaining > 0u)
 			{
 				uint chunk = (remaining >= 536870911u) ? 536870911u : remaining;
-				dvd(ar, (void*)current, chunk * 4u);
+				ArchiveWrite(ar, (void*)current, chunk * 4u);
 				remaining -= chunk;
 				current = (HWND__**)((nint)current + (int)(chunk * 4u));
 			}
@@ -633,7 +633,7 @@ internal unsafe partial class Module1
 			{
 				uint chunk = (remaining >= 536870911u) ? 536870911u : remaining;
 				uint bytes = chunk * 4u;
-				if (dve(ar, (void*)current, bytes) != bytes)
+				if (ArchiveRead(ar, (void*)current, bytes) != bytes)
 				{
 					AfxThrowArchiveException(3, null);
 					break;
@@ -644,24 +644,24 @@ internal unsafe partial class Module1
 		}
 	}
 
-	internal static void HandleListRemoveAll(cj* b)
+	internal static void HandleListRemoveAll(CHandleList* b)
 	{
-		cj.CNode* node = *(cj.CNode**)((nint)b + 4);
+		CHandleList.CNode* node = *(CHandleList.CNode**)((nint)b + 4);
 		while (node != null)
 		{
-			node = *(cj.CNode**)node;
+			node = *(CHandleList.CNode**)node;
 		}
 		*(int*)((nint)b + 12) = 0;
 		*(int*)((nint)b + 16) = 0;
 		*(int*)((nint)b + 8) = 0;
 		*(int*)((nint)b + 4) = 0;
-		dxs(*(CPlex**)((nint)b + 20));
+		PlexFreeDataChain(*(CPlex**)((nint)b + 20));
 		*(int*)((nint)b + 20) = 0;
 	}
 
 	internal static void AboutDialogDestruct(CAboutDlg* b)
 	{
-		dzk((CDialog*)b);
+		DialogDestruct((CDialog*)b);
 	}
 
 	internal static void AboutDialogDoDataExchange(CAboutDlg* b, CDataExchange* pDX)
@@ -674,7 +674,7 @@ internal unsafe partial class Module1
 
 	internal static AFX_MSGMAP* MainDialogGetMessageMap(CArchiveImportManagerDlg* b)
 	{
-		return dga();
+		return MainDialogMessageMap();
 	}
 
 	internal static HICON__* MainDialogGetIcon(CArchiveImportManagerDlg* b)
@@ -685,26 +685,26 @@ internal unsafe partial class Module1
 	internal static void MainDialogSetCommandLineInfo(CArchiveImportManagerDlg* b, SCommandLineInfo* objCommandLineInfo)
 	{
 		*(int*)((nint)b + 488) = *(int*)objCommandLineInfo;
-		dus((ATL.aa*)((nint)b + 492), (ATL.aa*)((nint)objCommandLineInfo + 4));
-		ATL.aa* parentTitle = (ATL.aa*)((nint)b + 500);
-		dus(parentTitle, (ATL.aa*)((nint)objCommandLineInfo + 8));
+		StringAssign((ATL.CStringT*)((nint)b + 492), (ATL.CStringT*)((nint)objCommandLineInfo + 4));
+		ATL.CStringT* parentTitle = (ATL.CStringT*)((nint)b + 500);
+		StringAssign(parentTitle, (ATL.CStringT*)((nint)objCommandLineInfo + 8));
 		// The parent window is looked up by exact title only when a title was given. An empty
 		// title leaves +504 untouched.
-		if (!dts((ATL.az*)parentTitle))
+		if (!StringIsEmpty((ATL.CSimpleStringT*)parentTitle))
 		{
-			char* title = dvn((ATL.az*)parentTitle);
-			*(void**)((nint)b + 504) = dut(FindWindowW(null, title));
+			char* title = StringGetString((ATL.CSimpleStringT*)parentTitle);
+			*(void**)((nint)b + 504) = WindowFromHandle(FindWindowW(null, title));
 		}
 		*(int*)((nint)b + 508) = *(int*)((nint)objCommandLineInfo + 12);
-		dus((ATL.aa*)((nint)b + 512), (ATL.aa*)((nint)objCommandLineInfo + 16));
+		StringAssign((ATL.CStringT*)((nint)b + 512), (ATL.CStringT*)((nint)objCommandLineInfo + 16));
 	}
 
 	internal static int DialogCreate(CDialog* b, uint nIDTemplate, CWnd* pParentWnd)
 	{
-		return dgp(b, (char*)(ushort)nIDTemplate, pParentWnd);
+		return DialogCreate(b, (char*)(ushort)nIDTemplate, pParentWnd);
 	}
 
-	internal static ATL.aa* StringListGetNext(CStringList* b, __POSITION** rPosition)
+	internal static ATL.CStringT* StringListGetNext(CStringList* b, __POSITION** rPosition)
 	{
 		CStringList.CNode* node = *(CStringList.CNode**)rPosition;
 		// A null position means the end of the list was already reached, so this throws. Otherwise
@@ -714,7 +714,7 @@ internal unsafe partial class Module1
 			AfxThrowInvalidArgException();
 		}
 		*rPosition = *(__POSITION**)node;
-		return (ATL.aa*)((nint)node + 8);
+		return (ATL.CStringT*)((nint)node + 8);
 	}
 
 	internal static void ThrowOleError(int hr)
@@ -730,7 +730,7 @@ internal unsafe partial class Module1
 
 	internal static CRuntimeClass* GetArchiveDataDialogRuntimeClass()
 	{
-		return dvk();
+		return DialogThisClass();
 	}
 
 	internal static void ArchiveDataDialogDoDataExchange(CDlgArchiveData* b, CDataExchange* pDX)
@@ -741,10 +741,10 @@ internal unsafe partial class Module1
 		DDX_DateTimeCtrl(pDX, 1003, (ATL.COleDateTime*)((nint)b + 536));
 		DDX_Text(pDX, 1004, (uint*)((nint)b + 548));
 		DDX_CBIndex(pDX, 1005, (int*)((nint)b + 552));
-		DDX_Text(pDX, 1006, (ATL.aa*)((nint)b + 556));
-		DDX_Text(pDX, 1010, (ATL.aa*)((nint)b + 560));
-		DDX_Text(pDX, 1011, (ATL.aa*)((nint)b + 564));
-		DDX_CBString(pDX, 1012, (ATL.aa*)((nint)b + 568));
+		DDX_Text(pDX, 1006, (ATL.CStringT*)((nint)b + 556));
+		DDX_Text(pDX, 1010, (ATL.CStringT*)((nint)b + 560));
+		DDX_Text(pDX, 1011, (ATL.CStringT*)((nint)b + 564));
+		DDX_CBString(pDX, 1012, (ATL.CStringT*)((nint)b + 568));
 		DDX_Check(pDX, 1013, (int*)((nint)b + 572));
 		DDX_Control(pDX, 1002, (CWnd*)((nint)b + 576));
 		DDX_Control(pDX, 1003, (CWnd*)((nint)b + 692));
@@ -759,7 +759,7 @@ internal unsafe partial class Module1
 
 	internal static AFX_MSGMAP* ArchiveDataDialogGetMessageMap(CDlgArchiveData* b)
 	{
-		return dhf();
+		return ArchiveDataDialogMessageMap();
 	}
 
 	internal static void ArchiveDataDialogUpdatePeriodControls(CDlgArchiveData* b)
@@ -768,17 +768,17 @@ internal unsafe partial class Module1
 		// 1 does the reverse, so only one way of choosing the period is editable at a time.
 		if (*(int*)((nint)b + 516) == 0)
 		{
-			eaa((CWnd*)((nint)b + 576), 1);
-			eaa((CWnd*)((nint)b + 692), 1);
-			eaa((CWnd*)((nint)b + 808), 0);
-			eaa((CWnd*)((nint)b + 1976), 0);
+			EnableWindow((CWnd*)((nint)b + 576), 1);
+			EnableWindow((CWnd*)((nint)b + 692), 1);
+			EnableWindow((CWnd*)((nint)b + 808), 0);
+			EnableWindow((CWnd*)((nint)b + 1976), 0);
 		}
 		else
 		{
-			eaa((CWnd*)((nint)b + 576), 0);
-			eaa((CWnd*)((nint)b + 692), 0);
-			eaa((CWnd*)((nint)b + 808), 1);
-			eaa((CWnd*)((nint)b + 1976), 1);
+			EnableWindow((CWnd*)((nint)b + 576), 0);
+			EnableWindow((CWnd*)((nint)b + 692), 0);
+			EnableWindow((CWnd*)((nint)b + 808), 1);
+			EnableWindow((CWnd*)((nint)b + 1976), 1);
 		}
 	}
 
@@ -787,13 +787,13 @@ internal unsafe partial class Module1
 		// The two extra scope fields are editable only when the second scope option is chosen.
 		if (*(int*)((nint)b + 520) == 0)
 		{
-			eaa((CWnd*)((nint)b + 4488), 0);
-			eaa((CWnd*)((nint)b + 5656), 0);
+			EnableWindow((CWnd*)((nint)b + 4488), 0);
+			EnableWindow((CWnd*)((nint)b + 5656), 0);
 		}
 		else
 		{
-			eaa((CWnd*)((nint)b + 4488), 1);
-			eaa((CWnd*)((nint)b + 5656), 1);
+			EnableWindow((CWnd*)((nint)b + 4488), 1);
+			EnableWindow((CWnd*)((nint)b + 5656), 1);
 		}
 	}
 
@@ -823,14 +823,14 @@ internal unsafe partial class Module1
 
 	internal static void ArchiveDataDialogSetScheduleData(CDlgArchiveData* b, SArchiveScheduleData* pArchiveScheduleData)
 	{
-		dus((ATL.aa*)((nint)b + 492), (ATL.aa*)((nint)pArchiveScheduleData + 16));
-		dus((ATL.aa*)((nint)b + 496), (ATL.aa*)pArchiveScheduleData);
+		StringAssign((ATL.CStringT*)((nint)b + 492), (ATL.CStringT*)((nint)pArchiveScheduleData + 16));
+		StringAssign((ATL.CStringT*)((nint)b + 496), (ATL.CStringT*)pArchiveScheduleData);
 		*(int*)((nint)b + 500) = *(int*)((nint)pArchiveScheduleData + 4);
-		dus((ATL.aa*)((nint)b + 504), (ATL.aa*)((nint)pArchiveScheduleData + 8));
-		dus((ATL.aa*)((nint)b + 508), (ATL.aa*)((nint)pArchiveScheduleData + 12));
-		dus((ATL.aa*)((nint)b + 512), (ATL.aa*)((nint)pArchiveScheduleData + 52));
-		dus((ATL.aa*)((nint)b + 10964), (ATL.aa*)((nint)pArchiveScheduleData + 56));
-		dus((ATL.aa*)((nint)b + 10968), (ATL.aa*)((nint)pArchiveScheduleData + 60));
+		StringAssign((ATL.CStringT*)((nint)b + 504), (ATL.CStringT*)((nint)pArchiveScheduleData + 8));
+		StringAssign((ATL.CStringT*)((nint)b + 508), (ATL.CStringT*)((nint)pArchiveScheduleData + 12));
+		StringAssign((ATL.CStringT*)((nint)b + 512), (ATL.CStringT*)((nint)pArchiveScheduleData + 52));
+		StringAssign((ATL.CStringT*)((nint)b + 10964), (ATL.CStringT*)((nint)pArchiveScheduleData + 56));
+		StringAssign((ATL.CStringT*)((nint)b + 10968), (ATL.CStringT*)((nint)pArchiveScheduleData + 60));
 	}
 
 	internal static bool ArchiveDataDialogHasResult(CDlgArchiveData* b)
@@ -879,7 +879,7 @@ internal unsafe partial class Module1
 
 	internal static CRuntimeClass* GetEnumerateServersDialogRuntimeClass()
 	{
-		return dvk();
+		return DialogThisClass();
 	}
 
 	internal static void EnumerateServersDialogDoDataExchange(CDlgEnumerateServers* b, CDataExchange* pDX)
@@ -890,7 +890,7 @@ internal unsafe partial class Module1
 
 	internal static AFX_MSGMAP* EnumerateServersDialogGetMessageMap(CDlgEnumerateServers* b)
 	{
-		return djg();
+		return EnumerateServersDialogMessageMap();
 	}
 
 	internal static void EnumerateServersDialogOnFirstOption(CDlgEnumerateServers* b)
@@ -914,7 +914,7 @@ internal unsafe partial class Module1
 		if (2 == *(int*)((nint)pNMHDR + 12))
 		{
 			_TREEITEM* item = *(_TREEITEM**)((nint)pNMHDR + 60);
-			dji(b, item);
+			EnumerateServersDialogFillChildren(b, item);
 			// Exactly one of the two byte flags is cleared, depending on whether the expanded item
 			// is the node stored at +600.
 			if (item == *(_TREEITEM**)((nint)b + 600))
@@ -931,7 +931,7 @@ internal unsafe partial class Module1
 
 	internal static CRuntimeClass* GetImportDataDialogRuntimeClass()
 	{
-		return dvk();
+		return DialogThisClass();
 	}
 
 	internal static void ImportDataDialogDoDataExchange(CDlgImportData* b, CDataExchange* pDX)
@@ -939,11 +939,11 @@ internal unsafe partial class Module1
 		DDX_Radio(pDX, 1021, (int*)((nint)b + 484));
 		DDX_DateTimeCtrl(pDX, 1026, (ATL.COleDateTime*)((nint)b + 488));
 		DDX_DateTimeCtrl(pDX, 1027, (ATL.COleDateTime*)((nint)b + 500));
-		DDX_Text(pDX, 1019, (ATL.aa*)((nint)b + 512));
-		DDX_Text(pDX, 1023, (ATL.aa*)((nint)b + 516));
-		DDX_Text(pDX, 1024, (ATL.aa*)((nint)b + 520));
-		DDX_CBString(pDX, 1025, (ATL.aa*)((nint)b + 524));
-		DDX_Text(pDX, 1018, (ATL.aa*)((nint)b + 528));
+		DDX_Text(pDX, 1019, (ATL.CStringT*)((nint)b + 512));
+		DDX_Text(pDX, 1023, (ATL.CStringT*)((nint)b + 516));
+		DDX_Text(pDX, 1024, (ATL.CStringT*)((nint)b + 520));
+		DDX_CBString(pDX, 1025, (ATL.CStringT*)((nint)b + 524));
+		DDX_Text(pDX, 1018, (ATL.CStringT*)((nint)b + 528));
 		DDX_Control(pDX, 1026, (CWnd*)((nint)b + 532));
 		DDX_Control(pDX, 1027, (CWnd*)((nint)b + 648));
 		DDX_Control(pDX, 1019, (CWnd*)((nint)b + 768));
@@ -957,7 +957,7 @@ internal unsafe partial class Module1
 
 	internal static AFX_MSGMAP* ImportDataDialogGetMessageMap(CDlgImportData* b)
 	{
-		return djy();
+		return ImportDataDialogMessageMap();
 	}
 
 	internal static void ImportDataDialogUpdateControls(CDlgImportData* b)
@@ -965,13 +965,13 @@ internal unsafe partial class Module1
 		// The 1023/1024 fields are editable only for the second option.
 		if (*(int*)((nint)b + 484) == 0)
 		{
-			eaa((CWnd*)((nint)b + 1936), 0);
-			eaa((CWnd*)((nint)b + 3104), 0);
+			EnableWindow((CWnd*)((nint)b + 1936), 0);
+			EnableWindow((CWnd*)((nint)b + 3104), 0);
 		}
 		else
 		{
-			eaa((CWnd*)((nint)b + 1936), 1);
-			eaa((CWnd*)((nint)b + 3104), 1);
+			EnableWindow((CWnd*)((nint)b + 1936), 1);
+			EnableWindow((CWnd*)((nint)b + 3104), 1);
 		}
 	}
 
@@ -989,7 +989,7 @@ internal unsafe partial class Module1
 
 	internal static int ImportDataDialogOnCloseProgress(CDlgImportData* b, uint wParam, int lParam)
 	{
-		dnm((CDlgProgress*)((nint)b + 7984));
+		ProgressDialogClose((CDlgProgress*)((nint)b + 7984));
 		return 0;
 	}
 
@@ -1045,7 +1045,7 @@ internal unsafe partial class Module1
 
 	internal static CRuntimeClass* GetImportDatabaseDialogRuntimeClass()
 	{
-		return dvk();
+		return DialogThisClass();
 	}
 
 	internal static void ImportDatabaseDialogDoDataExchange(CDlgImportDatabase* b, CDataExchange* pDX)
@@ -1053,10 +1053,10 @@ internal unsafe partial class Module1
 		DDX_Radio(pDX, 1008, (int*)((nint)b + 512));
 		DDX_DateTimeCtrl(pDX, 1013, (ATL.COleDateTime*)((nint)b + 516));
 		DDX_DateTimeCtrl(pDX, 1014, (ATL.COleDateTime*)((nint)b + 528));
-		DDX_Text(pDX, 1006, (ATL.aa*)((nint)b + 540));
-		DDX_Text(pDX, 1010, (ATL.aa*)((nint)b + 544));
-		DDX_Text(pDX, 1011, (ATL.aa*)((nint)b + 548));
-		DDX_CBString(pDX, 1012, (ATL.aa*)((nint)b + 552));
+		DDX_Text(pDX, 1006, (ATL.CStringT*)((nint)b + 540));
+		DDX_Text(pDX, 1010, (ATL.CStringT*)((nint)b + 544));
+		DDX_Text(pDX, 1011, (ATL.CStringT*)((nint)b + 548));
+		DDX_CBString(pDX, 1012, (ATL.CStringT*)((nint)b + 552));
 		DDX_Control(pDX, 1013, (CWnd*)((nint)b + 556));
 		DDX_Control(pDX, 1014, (CWnd*)((nint)b + 672));
 		DDX_Control(pDX, 1006, (CWnd*)((nint)b + 792));
@@ -1068,6 +1068,6 @@ internal unsafe partial class Module1
 
 	internal static AFX_MSGMAP* ImportDatabaseDialogGetMessageMap(CDlgImportDatabase* b)
 	{
-		return dln();
+		return ImportDatabaseDialogMessageMap();
 	}
 }

@@ -5,23 +5,23 @@ internal unsafe partial class Module1
 	static AFX_MSGMAP* messageBoxMap, appMap, mainDialogMap, archiveDataMap, enumerateServersMap, importDataMap, importDatabaseMap;
 	static CRuntimeClass* visualManagerClass = RuntimeClass("CSysazoVisualManager", 1232, (delegate*<CObject*>)&CreateVisualManager);
 
-	internal static AFX_MSGMAP* czo()
+	internal static AFX_MSGMAP* MessageBoxMessageMap()
 	{
 		return MessageMap(ref messageBoxMap, (delegate*<AFX_MSGMAP*>)&DialogMessageMap);
 	}
 
-	internal static AFX_MSGMAP* ddr()
+	internal static AFX_MSGMAP* AppMessageMap()
 	{
 		return MessageMap(ref appMap, (delegate*<AFX_MSGMAP*>)&AppExMessageMap);
 	}
 
-	internal static AFX_MSGMAP* dga()
+	internal static AFX_MSGMAP* MainDialogMessageMap()
 	{
 		return MessageMap(ref mainDialogMap, (delegate*<AFX_MSGMAP*>)&DialogMessageMap);
 	}
 
 	// BN_CLICKED (WM_COMMAND 273, code 0) from the period radios 1000/1001 and the scope radios 1008/1009.
-	internal static AFX_MSGMAP* dhf()
+	internal static AFX_MSGMAP* ArchiveDataDialogMessageMap()
 	{
 		return MessageMap(ref archiveDataMap, (delegate*<AFX_MSGMAP*>)&DialogMessageMap,
 			273u, 0u, 1000u, 1000u, 0u, (uint)(delegate*<CDlgArchiveData*, void>)&ArchiveDataDialogOnFirstPeriodOption,
@@ -31,7 +31,7 @@ internal unsafe partial class Module1
 	}
 
 	// BN_CLICKED from the options 1002/1003; TVN_ITEMEXPANDINGW (-454, 65082 as a WORD) in WM_NOTIFY (78) from the tree 1001.
-	internal static AFX_MSGMAP* djg()
+	internal static AFX_MSGMAP* EnumerateServersDialogMessageMap()
 	{
 		return MessageMap(ref enumerateServersMap, (delegate*<AFX_MSGMAP*>)&DialogMessageMap,
 			273u, 0u, 1002u, 1002u, 0u, (uint)(delegate*<CDlgEnumerateServers*, void>)&EnumerateServersDialogOnFirstOption,
@@ -40,7 +40,7 @@ internal unsafe partial class Module1
 	}
 
 	// BN_CLICKED from the options 1021/1022; WM_USER + 1 (1025), posted when the import ends.
-	internal static AFX_MSGMAP* djy()
+	internal static AFX_MSGMAP* ImportDataDialogMessageMap()
 	{
 		return MessageMap(ref importDataMap, (delegate*<AFX_MSGMAP*>)&DialogMessageMap,
 			273u, 0u, 1021u, 1021u, 0u, (uint)(delegate*<CDlgImportData*, void>)&ImportDataDialogOnFirstOption,
@@ -48,29 +48,24 @@ internal unsafe partial class Module1
 			1025u, 0u, 0u, 0u, 0u, (uint)(delegate*<CDlgImportData*, uint, int, int>)&ImportDataDialogOnCloseProgress);
 	}
 
-	internal static AFX_MSGMAP* dln()
+	internal static AFX_MSGMAP* ImportDatabaseDialogMessageMap()
 	{
 		return MessageMap(ref importDatabaseMap, (delegate*<AFX_MSGMAP*>)&DialogMessageMap);
 	}
 
 	// The visual manager's runtime class: SetDefaultManager creates it through CreateVisualManager.
-	internal static CRuntimeClass* dxx()
+	internal static CRuntimeClass* VisualManagerThisClass()
 	{
 		return visualManagerClass;
 	}
 
-	internal static CRuntimeClass* dbw()
-	{
-		return dxx();
-	}
-
-	internal static CSysazoVisualManager* dcc(CSysazoVisualManager* b)
+	internal static CSysazoVisualManager* VisualManagerConstruct(CSysazoVisualManager* b)
 	{
 		VisualManager2013Construct((CBCGPVisualManager2013*)b);
 		return b;
 	}
 
-	internal static void dji(CDlgEnumerateServers* b, _TREEITEM* item)
+	internal static void EnumerateServersDialogFillChildren(CDlgEnumerateServers* b, _TREEITEM* item)
 	{
 		// Under the node kept at +600 go the network's domains (SV_TYPE_DOMAIN_ENUM); under a domain
 		// node, the servers of the domain that its text names (SV_TYPE_ALL).
@@ -108,7 +103,7 @@ internal unsafe partial class Module1
 		}
 	}
 
-	internal static void dnm(CDlgProgress* b)
+	internal static void ProgressDialogClose(CDlgProgress* b)
 	{
 		// The progress dialog closes: its window goes.
 		DestroyWindow(*(HWND__**)((nint)b + 32));
@@ -136,10 +131,10 @@ internal unsafe partial class Module1
 		Array.Copy(args, field, Math.Min(args.Length, 5));
 		SCommandLineInfo* info = (SCommandLineInfo*)@new((uint)sizeof(SCommandLineInfo));
 		*(int*)info = int.Parse(field[0] ?? "0");
-		StringAssign((ATL.aa*)((nint)info + 4), field[1]);
-		StringAssign((ATL.aa*)((nint)info + 8), field[2]);
+		StringAssign((ATL.CStringT*)((nint)info + 4), field[1]);
+		StringAssign((ATL.CStringT*)((nint)info + 8), field[2]);
 		*(int*)((nint)info + 12) = int.Parse(field[3] ?? "0");
-		StringAssign((ATL.aa*)((nint)info + 16), field[4]);
+		StringAssign((ATL.CStringT*)((nint)info + 16), field[4]);
 		CArchiveImportManagerDlg* dialog = (CArchiveImportManagerDlg*)@new((uint)sizeof(CArchiveImportManagerDlg));
 		MainDialogSetCommandLineInfo(dialog, info);
 		DialogCreate((CDialog*)dialog, 102u, *(CWnd**)((nint)dialog + 504));

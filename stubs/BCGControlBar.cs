@@ -35,52 +35,52 @@ internal unsafe partial class Module1
 		return managerClasses[index];
 	}
 
-	internal static CRuntimeClass* dyj()
+	internal static CRuntimeClass* ManagerClassOfTheme210()
 	{
 		return ManagerClass(0);
 	}
 
-	internal static CRuntimeClass* dyi()
+	internal static CRuntimeClass* ManagerClassOfTheme211()
 	{
 		return ManagerClass(1);
 	}
 
-	internal static CRuntimeClass* dyh()
+	internal static CRuntimeClass* ManagerClassOfTheme212()
 	{
 		return ManagerClass(2);
 	}
 
-	internal static CRuntimeClass* dyg()
+	internal static CRuntimeClass* ManagerClassOfTheme213()
 	{
 		return ManagerClass(3);
 	}
 
-	internal static CRuntimeClass* dyf()
+	internal static CRuntimeClass* ManagerClassOfTheme214()
 	{
 		return ManagerClass(4);
 	}
 
 	// CBCGPVisualManager::SetDefaultManager: keeps the class and creates the manager through it
-	internal static void dys(CRuntimeClass* pRTI)
+	internal static void VisualManagerSetDefaultManager(CRuntimeClass* pRTI)
 	{
 		DefaultManagerClass = pRTI;
 		DefaultManager = ((delegate*<CObject*>)*(void**)((nint)pRTI + 12))();
 	}
 
 	// CBCGPVisualManager2007::SetStyle
-	internal static void dyd(CBCGPVisualManager2007.Style style, int hinstRes)
+	internal static void VisualManager2007SetStyle(CBCGPVisualManager2007.Style style, int hinstRes)
 	{
 		Style2007 = style;
 	}
 
 	// CBCGPVisualManager2013::SetStyle
-	internal static void dyt(CBCGPVisualManager2013.Style style)
+	internal static void VisualManager2013SetStyle(CBCGPVisualManager2013.Style style)
 	{
 		Style2013 = style;
 	}
 
 	// CBCGPDockManager::SetDockMode
-	internal static void dye(BCGP_DOCK_TYPE dockMode, BCGP_SMARTDOCK_THEME theme)
+	internal static void DockManagerSetDockMode(BCGP_DOCK_TYPE dockMode, BCGP_SMARTDOCK_THEME theme)
 	{
 		DockType = dockMode;
 		SmartDockTheme = theme;
@@ -93,13 +93,13 @@ internal unsafe partial class Module1
 	}
 
 	// CBCGPVisualManagerVS2012::OnDrawHeaderCtrlBorder
-	internal static void dwd(CBCGPVisualManagerVS2012* b, CBCGPHeaderCtrl* pCtrl, CDC* pDC, CRect* rect, int bIsPressed, int bIsHighlighted)
+	internal static void VisualManagerVS2012DrawHeaderCtrlBorder(CBCGPVisualManagerVS2012* b, CBCGPHeaderCtrl* pCtrl, CDC* pDC, CRect* rect, int bIsPressed, int bIsHighlighted)
 	{
 		Draw(pDC, "header border", rect, bIsPressed, bIsHighlighted);
 	}
 
 	// CBCGPVisualManager2013::OnDrawGridHeaderItem: drawn
-	internal static int dwc(CBCGPVisualManager2013* b, CBCGPGridCtrl* pCtrl, CDC* pDC, CRect rect, int bPressed)
+	internal static int VisualManager2013DrawGridHeaderItem(CBCGPVisualManager2013* b, CBCGPGridCtrl* pCtrl, CDC* pDC, CRect rect, int bPressed)
 	{
 		Draw(pDC, "grid header item", &rect, bPressed);
 		return 1;

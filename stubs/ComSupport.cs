@@ -20,7 +20,7 @@ internal unsafe partial class Module1
 	}
 
 	// _com_util::ConvertStringToBSTR
-	internal static char* dyc(sbyte* pSrc)
+	internal static char* ConvertStringToBSTR(sbyte* pSrc)
 	{
 		fixed (char* text = Marshal.PtrToStringAnsi((System.IntPtr)pSrc))
 		{
@@ -29,7 +29,7 @@ internal unsafe partial class Module1
 	}
 
 	// _bstr_t::Data_t::Data_t(const _bstr_t&, const _bstr_t&): the two texts joined, one reference
-	internal static _bstr_t.Data_t* dfd(_bstr_t.Data_t* b, _bstr_t* s1, _bstr_t* s2)
+	internal static _bstr_t.Data_t* BstrDataConstruct(_bstr_t.Data_t* b, _bstr_t* s1, _bstr_t* s2)
 	{
 		fixed (char* text = BstrText(s1) + BstrText(s2))
 		{

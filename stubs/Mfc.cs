@@ -9,8 +9,8 @@ using System.Runtime.InteropServices;
 
 namespace ATL
 {
-	internal struct aa { }
-	internal struct az { }
+	internal struct CStringT { }
+	internal struct CSimpleStringT { }
 	internal struct COleDateTime { }
 	internal struct COleDateTimeSpan { }
 }
@@ -30,9 +30,9 @@ internal struct CRuntimeClass { }
 internal struct AFX_MSGMAP { }
 internal struct CPlex { }
 internal struct __POSITION { }
-internal struct ab { }
-internal struct bq { internal struct CNode { } }
-internal struct cj { internal struct CNode { } }
+internal struct CWindowArray { }
+internal struct CPointerList { internal struct CNode { } }
+internal struct CHandleList { internal struct CNode { } }
 internal struct CStringList { internal struct CNode { } }
 
 [StructLayout(LayoutKind.Sequential, Size = 16)]
@@ -71,7 +71,7 @@ internal unsafe partial class Module1
 	}
 
 	// free
-	internal static void dvf(void* block)
+	internal static void free(void* block)
 	{
 		@delete(block);
 	}
@@ -94,7 +94,7 @@ internal unsafe partial class Module1
 	}
 
 	// CDialog's runtime class
-	internal static CRuntimeClass* dvk()
+	internal static CRuntimeClass* DialogThisClass()
 	{
 		return dialogClass;
 	}
@@ -145,7 +145,7 @@ internal unsafe partial class Module1
 	}
 
 	// CWnd::PreSubclassWindow: no default processing
-	internal static void duj(CWnd* b)
+	internal static void WindowPreSubclassWindow(CWnd* b)
 	{
 	}
 
@@ -179,7 +179,7 @@ internal unsafe partial class Module1
 	}
 
 	// CArchive::WriteCount: a WORD, or 0xFFFF and a DWORD
-	internal static void dva(CArchive* b, uint dwCount)
+	internal static void ArchiveWriteCount(CArchive* b, uint dwCount)
 	{
 		BinaryWriter writer = new BinaryWriter(ArchiveStreams[(nint)b]);
 		writer.Write((ushort)Math.Min(dwCount, 0xFFFFu));
@@ -190,7 +190,7 @@ internal unsafe partial class Module1
 	}
 
 	// CArchive::ReadCount
-	internal static uint dvb(CArchive* b)
+	internal static uint ArchiveReadCount(CArchive* b)
 	{
 		BinaryReader reader = new BinaryReader(ArchiveStreams[(nint)b]);
 		uint count = reader.ReadUInt16();
@@ -198,7 +198,7 @@ internal unsafe partial class Module1
 	}
 
 	// CArchive::Write
-	internal static void dvd(CArchive* b, void* lpBuf, uint nMax)
+	internal static void ArchiveWrite(CArchive* b, void* lpBuf, uint nMax)
 	{
 		byte[] bytes = new byte[nMax];
 		Marshal.Copy((IntPtr)lpBuf, bytes, 0, (int)nMax);
@@ -206,7 +206,7 @@ internal unsafe partial class Module1
 	}
 
 	// CArchive::Read: the number of bytes read, short at the end of the stream
-	internal static uint dve(CArchive* b, void* lpBuf, uint nMax)
+	internal static uint ArchiveRead(CArchive* b, void* lpBuf, uint nMax)
 	{
 		byte[] bytes = new byte[nMax];
 		int read = ArchiveStreams[(nint)b].Read(bytes, 0, (int)nMax);
@@ -215,7 +215,7 @@ internal unsafe partial class Module1
 	}
 
 	// CArray<CWnd*>::SetSize: a larger size than the buffer holds gets a new buffer; new elements are zero
-	internal static void dbe(ab* b, int nNewSize, int nGrowBy)
+	internal static void WindowArraySetSize(CWindowArray* b, int nNewSize, int nGrowBy)
 	{
 		if (nNewSize < 0)
 		{
@@ -243,7 +243,7 @@ internal unsafe partial class Module1
 	}
 
 	// CPlex::FreeDataChain
-	internal static void dxs(CPlex* b)
+	internal static void PlexFreeDataChain(CPlex* b)
 	{
 		while (b != null)
 		{
@@ -254,7 +254,7 @@ internal unsafe partial class Module1
 	}
 
 	// CDC::FillSolidRect
-	internal static void dcf(CDC* b, CRect rect, uint clr)
+	internal static void FillSolidRect(CDC* b, CRect rect, uint clr)
 	{
 		Draw(b, "fill", &rect, (int)clr);
 	}
@@ -267,14 +267,14 @@ internal unsafe partial class Module1
 	}
 
 	// CDialog::~CDialog
-	internal static void dzk(CDialog* b)
+	internal static void DialogDestruct(CDialog* b)
 	{
 		DestroyWindow(*(HWND__**)((nint)b + 32));
 		*(HWND__**)((nint)b + 32) = null;
 	}
 
 	// CWnd::FromHandle: the attached CWnd, or a new one attached to the handle
-	internal static CWnd* dut(HWND__* hWnd)
+	internal static CWnd* WindowFromHandle(HWND__* hWnd)
 	{
 		if (hWnd == null)
 		{
@@ -290,7 +290,7 @@ internal unsafe partial class Module1
 	}
 
 	// CDialog::Create: the dialog's window, on the one line that stands for the screen
-	internal static int dgp(CDialog* b, char* lpszTemplateName, CWnd* pParentWnd)
+	internal static int DialogCreate(CDialog* b, char* lpszTemplateName, CWnd* pParentWnd)
 	{
 		int parent = pParentWnd == null ? 0 : *(int*)((nint)pParentWnd + 32);
 		HWND__* hWnd = MakeWindow(parent, 0, null);
@@ -301,7 +301,7 @@ internal unsafe partial class Module1
 	}
 
 	// CWnd::EnableWindow
-	internal static int eaa(CWnd* b, int bEnable)
+	internal static int EnableWindow(CWnd* b, int bEnable)
 	{
 		return EnableWindow(*(HWND__**)((nint)b + 32), bEnable);
 	}
@@ -330,12 +330,12 @@ internal unsafe partial class Module1
 		*value = uint.Parse(Exchange(pDX, nIDC, (*value).ToString()));
 	}
 
-	internal static void DDX_Text(CDataExchange* pDX, int nIDC, ATL.aa* value)
+	internal static void DDX_Text(CDataExchange* pDX, int nIDC, ATL.CStringT* value)
 	{
-		StringAssign(value, Exchange(pDX, nIDC, new string(dvn((ATL.az*)value))));
+		StringAssign(value, Exchange(pDX, nIDC, new string(StringGetString((ATL.CSimpleStringT*)value))));
 	}
 
-	internal static void DDX_CBString(CDataExchange* pDX, int nIDC, ATL.aa* value)
+	internal static void DDX_CBString(CDataExchange* pDX, int nIDC, ATL.CStringT* value)
 	{
 		DDX_Text(pDX, nIDC, value);
 	}
@@ -377,7 +377,7 @@ internal unsafe partial class Module1
 	}
 
 	// CString::operator=(LPCWSTR): a copy of the text, null when empty
-	internal static void StringAssign(ATL.aa* b, string text)
+	internal static void StringAssign(ATL.CStringT* b, string text)
 	{
 		@delete(*(void**)b);
 		*(char**)b = null;
@@ -389,19 +389,19 @@ internal unsafe partial class Module1
 	}
 
 	// CString::operator=(const CString&)
-	internal static void dus(ATL.aa* b, ATL.aa* src)
+	internal static void StringAssign(ATL.CStringT* b, ATL.CStringT* src)
 	{
 		StringAssign(b, new string(*(char**)src));
 	}
 
 	// CString::IsEmpty
-	internal static bool dts(ATL.az* b)
+	internal static bool StringIsEmpty(ATL.CSimpleStringT* b)
 	{
 		return *(char**)b == null;
 	}
 
 	// CString::GetString
-	internal static char* dvn(ATL.az* b)
+	internal static char* StringGetString(ATL.CSimpleStringT* b)
 	{
 		return *(char**)b;
 	}

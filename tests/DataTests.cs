@@ -6,7 +6,7 @@ using static Module1;
 public unsafe class DataTests
 {
 	// a CArray of n pointers 1..n: data +4, size +8, max +12
-	static ab* Array(int n)
+	static CWindowArray* Array(int n)
 	{
 		int* array = (int*)@new(20u);
 		int* data = (int*)@new((uint)n * 4u);
@@ -16,20 +16,20 @@ public unsafe class DataTests
 		}
 		*(int**)(array + 1) = data;
 		array[2] = array[3] = n;
-		return (ab*)array;
+		return (CWindowArray*)array;
 	}
 
 	[Fact]
 	public void WindowArrayElementAtAndRoundTrip()
 	{
-		ab* array = Array(3);
+		CWindowArray* array = Array(3);
 		Assert.Equal(3, (int)*WindowArrayElementAt(array, 2));
 		Assert.Throws<CInvalidArgException>(() => WindowArrayElementAt(array, -1));
 		Assert.Throws<CInvalidArgException>(() => WindowArrayElementAt(array, 3));
 		MemoryStream stream = new MemoryStream();
 		SerializeWindowArray(array, MakeArchive(stream, false));
 		stream.Position = 0;
-		ab* loaded = Array(1);
+		CWindowArray* loaded = Array(1);
 		SerializeWindowArray(loaded, MakeArchive(stream, true));
 		Assert.Equal(3, *(int*)((nint)loaded + 8));
 		Assert.Equal(new[] { 1, 2, 3 }, new[] { (int)*WindowArrayElementAt(loaded, 0), (int)*WindowArrayElementAt(loaded, 1), (int)*WindowArrayElementAt(loaded, 2) });
@@ -74,20 +74,20 @@ public unsafe class DataTests
 			list[5] = (int)@new(8u);
 			if (handles)
 			{
-				Assert.Equal(42, (int)*HandleListGetTail((cj*)list));
-				HandleListRemoveAll((cj*)list);
-				Assert.Throws<CInvalidArgException>(() => HandleListGetTail((cj*)list));
+				Assert.Equal(42, (int)*HandleListGetTail((CHandleList*)list));
+				HandleListRemoveAll((CHandleList*)list);
+				Assert.Throws<CInvalidArgException>(() => HandleListGetTail((CHandleList*)list));
 			}
 			else
 			{
-				PointerListRemoveAll((bq*)list);
+				PointerListRemoveAll((CPointerList*)list);
 			}
 			Assert.Equal(new[] { 0, 0, 0, 0, 0 }, new[] { list[1], list[2], list[3], list[4], list[5] });
 		}
 		int* second = (int*)@new(12u);
 		int* first = (int*)@new(12u);
 		*(int**)first = second;
-		StringAssign((ATL.aa*)(second + 2), "second");
+		StringAssign((ATL.CStringT*)(second + 2), "second");
 		__POSITION** position = (__POSITION**)@new(4u);
 		*position = (__POSITION*)first;
 		StringListGetNext(null, position);

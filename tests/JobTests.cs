@@ -52,9 +52,9 @@ public unsafe class JobTests
 	{
 		DockType = 0;
 		Assert.Equal(1, SetVisualTheme(210u));
-		Assert.True(DefaultManagerClass == dyj() && DockType == 0);
+		Assert.True(DefaultManagerClass == ManagerClassOfTheme210() && DockType == 0);
 		Assert.Equal(1, SetVisualTheme(214u));
-		Assert.True(DefaultManagerClass == dyf() && DockType == 0);
+		Assert.True(DefaultManagerClass == ManagerClassOfTheme214() && DockType == 0);
 		Assert.Equal(1, SetVisualTheme(216u));
 		Assert.Equal(CBCGPVisualManager2007.Style.VS2007_ObsidianBlack, Style2007);
 		Assert.Equal(1, SetVisualTheme(221u));
@@ -117,16 +117,16 @@ public unsafe class JobTests
 		Assert.True(MainDialogGetIcon(dialog) == (HICON__*)40);
 		SCommandLineInfo* info = New<SCommandLineInfo>();
 		*(int*)info = 7;
-		StringAssign((ATL.aa*)((nint)info + 4), "archive");
+		StringAssign((ATL.CStringT*)((nint)info + 4), "archive");
 		*(int*)((nint)info + 12) = 3;
-		StringAssign((ATL.aa*)((nint)info + 16), "import");
+		StringAssign((ATL.CStringT*)((nint)info + 16), "import");
 		*(int*)((nint)dialog + 504) = 99;
 		MainDialogSetCommandLineInfo(dialog, info);
 		Assert.Equal(99, *(int*)((nint)dialog + 504));
 		Assert.True(*(int*)((nint)dialog + 488) == 7 && *(int*)((nint)dialog + 508) == 3);
 		Assert.Equal("archive import", Text((nint)dialog + 492) + " " + Text((nint)dialog + 512));
 		HWND__* parent = MakeWindow(0, 0, "Archive Console");
-		StringAssign((ATL.aa*)((nint)info + 8), "Archive Console");
+		StringAssign((ATL.CStringT*)((nint)info + 8), "Archive Console");
 		MainDialogSetCommandLineInfo(dialog, info);
 		Assert.Equal((int)parent, *(int*)(*(nint*)((nint)dialog + 504) + 32));
 	}
@@ -146,7 +146,7 @@ public unsafe class JobTests
 	public void MessageBoxKeepsItsStyle()
 	{
 		CSysazoMessageBox* box = New<CSysazoMessageBox>();
-		Assert.True(GetMessageBoxRuntimeClass() == dvk());
+		Assert.True(GetMessageBoxRuntimeClass() == DialogThisClass());
 		Assert.True(*(void**)GetMessageBoxMessageMap(box) == (void*)(delegate*<AFX_MSGMAP*>)&DialogMessageMap);
 		DialogCreate((CDialog*)box, 101u, null);
 		Control((nint)box).Style = 0x50010000;
@@ -158,10 +158,10 @@ public unsafe class JobTests
 	public void ArchiveDataDialogExchangesAndEnablesByOption()
 	{
 		CDlgArchiveData* dialog = New<CDlgArchiveData>();
-		Assert.True(GetArchiveDataDialogRuntimeClass() == dvk());
+		Assert.True(GetArchiveDataDialogRuntimeClass() == DialogThisClass());
 		DialogCreate((CDialog*)dialog, 130u, null);
 		*(uint*)((nint)dialog + 548) = 30u;
-		StringAssign((ATL.aa*)((nint)dialog + 568), "weekly");
+		StringAssign((ATL.CStringT*)((nint)dialog + 568), "weekly");
 		*(int*)((nint)dialog + 572) = 1;
 		ArchiveDataDialogDoDataExchange(dialog, Exchange(dialog, 0));
 		Assert.True(Control((nint)dialog + 808).Value == "30" && Control((nint)dialog + 6824).Value == "weekly");
@@ -184,7 +184,7 @@ public unsafe class JobTests
 		int[] from = { 16, 0, 8, 12, 52, 56, 60 }, to = { 492, 496, 504, 508, 512, 10964, 10968 };
 		for (int i = 0; i < from.Length; i++)
 		{
-			StringAssign((ATL.aa*)((nint)data + from[i]), "s" + i);
+			StringAssign((ATL.CStringT*)((nint)data + from[i]), "s" + i);
 		}
 		*(int*)((nint)data + 4) = 6;
 		ArchiveDataDialogSetScheduleData(dialog, data);
@@ -199,7 +199,7 @@ public unsafe class JobTests
 	public void EnumerateServersDialogFillsTheTreeOnExpanding()
 	{
 		CDlgEnumerateServers* dialog = New<CDlgEnumerateServers>();
-		Assert.True(GetEnumerateServersDialogRuntimeClass() == dvk());
+		Assert.True(GetEnumerateServersDialogRuntimeClass() == DialogThisClass());
 		DialogCreate((CDialog*)dialog, 140u, null);
 		EnumerateServersDialogDoDataExchange(dialog, Exchange(dialog, 0));
 		int tree = *(int*)((nint)dialog + 516);
@@ -233,7 +233,7 @@ public unsafe class JobTests
 	public void ImportDataDialogOptionsAndProgress()
 	{
 		CDlgImportData* dialog = New<CDlgImportData>();
-		Assert.True(GetImportDataDialogRuntimeClass() == dvk());
+		Assert.True(GetImportDataDialogRuntimeClass() == DialogThisClass());
 		DialogCreate((CDialog*)dialog, 150u, null);
 		*(int*)((nint)dialog + 8608) = 1;
 		ImportDataDialogDoDataExchange(dialog, Exchange(dialog, 0));
@@ -255,7 +255,7 @@ public unsafe class JobTests
 	public void ImportDatabaseDialogExchanges()
 	{
 		CDlgImportDatabase* dialog = New<CDlgImportDatabase>();
-		Assert.True(GetImportDatabaseDialogRuntimeClass() == dvk() && FindMessageHandler(ImportDatabaseDialogGetMessageMap(dialog), 273u, 0u, 1008u) == null);
+		Assert.True(GetImportDatabaseDialogRuntimeClass() == DialogThisClass() && FindMessageHandler(ImportDatabaseDialogGetMessageMap(dialog), 273u, 0u, 1008u) == null);
 		DialogCreate((CDialog*)dialog, 170u, null);
 		*(double*)((nint)dialog + 516) = 45000.5;
 		ImportDatabaseDialogDoDataExchange(dialog, Exchange(dialog, 0));
