@@ -127,7 +127,7 @@ internal unsafe partial class Module1
 				// Chunks are capped at 536870911 elements so that chunk * 4 bytes (2147483644)
 				// stays within both uint and int. The pointer advance below casts it to int.
 				uint chunk = (remaining >= 536870911u) ? 536870911u : remaining;
-				ArchiveWrite(ar, (void*)current, chunk * 4u);
+				ArchiveWrite(ar, current, chunk * 4u);
 				remaining -= chunk;
 				current = (CWnd**)((nint)current + (int)(chunk * 4u));
 			}
@@ -142,7 +142,7 @@ internal unsafe partial class Module1
 				uint bytes = chunk * 4u;
 				// A short read means the archive ended early. It is reported as archive exception
 				// code 3, end of file, before any further elements are touched.
-				if (ArchiveRead(ar, (void*)current, bytes) != bytes)
+				if (ArchiveRead(ar, current, bytes) != bytes)
 				{
 					AfxThrowArchiveException(3, null);
 					break;
@@ -160,12 +160,11 @@ internal unsafe partial class Module1
 		// must mirror the storing order.
 		if ((*(int*)((nint)ar + 24) & 1) == 0)
 		{
-			ArchiveWriteCount(ar, (uint)(*(int*)((nint)b + 8)));
+			ArchiveWriteCount(ar, (uint)*(int*)((nint)b + 8));
 		}
 		else
 		{
-			uint count = ArchiveReadCount(ar);
-			WindowArraySetSize(b, (int)count, -1);
+			WindowArraySetSize(b, (int)ArchiveReadCount(ar), -1);
 		}
 		// The count and the buffer are read again only after the resize, because loading may have
 		// reallocated them.
@@ -214,7 +213,7 @@ internal unsafe partial class Module1
 		{
 			if (!constructed)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&DeleteAllocation), (void*)memory);
+				___CxxCallUnwindDelDtor(&DeleteAllocation, memory);
 			}
 		}
 		return (CObject*)result;
@@ -261,7 +260,7 @@ internal unsafe partial class Module1
 			while (remaining > 0u)
 			{
 				uint chunk = (remaining >= 536870911u) ? 536870911u : remaining;
-				ArchiveWrite(ar, (void*)current, chunk * 4u);
+				ArchiveWrite(ar, current, chunk * 4u);
 				remaining -= chunk;
 				current = (CBCGPButton**)((nint)current + (int)(chunk * 4u));
 			}
@@ -274,7 +273,7 @@ internal unsafe partial class Module1
 			{
 				uint chunk = (remaining >= 536870911u) ? 536870911u : remaining;
 				uint bytes = chunk * 4u;
-				if (ArchiveRead(ar, (void*)current, bytes) != bytes)
+				if (ArchiveRead(ar, current, bytes) != bytes)
 				{
 					AfxThrowArchiveException(3, null);
 					break;
@@ -478,7 +477,7 @@ internal unsafe partial class Module1
 			// built object.
 			if (!completed)
 			{
-				@delete((void*)data);
+				@delete(data);
 			}
 		}
 		*(_bstr_t.Data_t**)b = result;
@@ -521,7 +520,7 @@ internal unsafe partial class Module1
 		{
 			if (!completed)
 			{
-				@delete((void*)data);
+				@delete(data);
 			}
 		}
 		*(_bstr_t.Data_t**)b = result;
@@ -548,7 +547,7 @@ internal unsafe partial class Module1
 		{
 			if (!completed)
 			{
-				@delete((void*)memory);
+				@delete(memory);
 			}
 		}
 		if (combined == null)
@@ -590,7 +589,7 @@ internal unsafe partial class Module1
 		if (count == 0u && b != null)
 		{
 			BstrDataFree(b);
-			@delete((void*)b);
+			@delete(b);
 		}
 		return count;
 	}
@@ -620,7 +619,7 @@ internal unsafe partial class Module1
 			while (remaining > 0u)
 			{
 				uint chunk = (remaining >= 536870911u) ? 536870911u : remaining;
-				ArchiveWrite(ar, (void*)current, chunk * 4u);
+				ArchiveWrite(ar, current, chunk * 4u);
 				remaining -= chunk;
 				current = (HWND__**)((nint)current + (int)(chunk * 4u));
 			}
@@ -633,7 +632,7 @@ internal unsafe partial class Module1
 			{
 				uint chunk = (remaining >= 536870911u) ? 536870911u : remaining;
 				uint bytes = chunk * 4u;
-				if (ArchiveRead(ar, (void*)current, bytes) != bytes)
+				if (ArchiveRead(ar, current, bytes) != bytes)
 				{
 					AfxThrowArchiveException(3, null);
 					break;
@@ -692,8 +691,7 @@ internal unsafe partial class Module1
 		// title leaves +504 untouched.
 		if (!StringIsEmpty((ATL.CSimpleStringT*)parentTitle))
 		{
-			char* title = StringGetString((ATL.CSimpleStringT*)parentTitle);
-			*(void**)((nint)b + 504) = WindowFromHandle(FindWindowW(null, title));
+			*(void**)((nint)b + 504) = WindowFromHandle(FindWindowW(null, StringGetString((ATL.CSimpleStringT*)parentTitle)));
 		}
 		*(int*)((nint)b + 508) = *(int*)((nint)objCommandLineInfo + 12);
 		StringAssign((ATL.CStringT*)((nint)b + 512), (ATL.CStringT*)((nint)objCommandLineInfo + 16));
