@@ -70,7 +70,6 @@ internal unsafe partial class Module1
 		Marshal.FreeHGlobal((IntPtr)block);
 	}
 
-	// free
 	internal static void free(void* block)
 	{
 		@delete(block);
